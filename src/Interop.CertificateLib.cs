@@ -39,5 +39,56 @@ sealed internal partial class _ICertificateXEvents_EventProvider :
         // Cleanup has already run, so the GC must not finalize again.
         GC.SuppressFinalize(this);
     }
+
+    public void Finalize()
+    {
+        if (m_ConnectionPoint == null)
+            return;
+        foreach (_ICertificateXEvents_SinkHelper helper in m_aEventSinkHelpers)
+            m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+    }
+
+    public event Action Done
+    {
+        add
+        {
+            if (m_ConnectionPoint == null)
+                Init();
+            _ICertificateXEvents_SinkHelper helper = new() { m_DoneDelegate = value };
+            m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
+            m_aEventSinkHelpers.Add(helper);
+        }
+        remove
+        {
+            foreach (_ICertificateXEvents_SinkHelper helper in m_aEventSinkHelpers)
+            {
+                if (helper.m_DoneDelegate == value)
+                {
+                    m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                    m_aEventSinkHelpers.Remove(helper);
+                    return;
+                }
+            }
+        }
+    }
+}
+
+public interface _ICertificateXEvents
+{
+    void Done();
+}
+
+[ComEventInterface(typeof(_ICertificateXEvents), typeof(_ICertificateXEvents_EventProvider))]
+public interface _ICertificateXEvents_Event
+{
+    event Action Done;
+}
+
+sealed internal class _ICertificateXEvents_SinkHelper : _ICertificateXEvents
+{
+    public Action m_DoneDelegate;
+    public int m_dwCookie;
+
+    public void Done() => m_DoneDelegate();
 }
 }
