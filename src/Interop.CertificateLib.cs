@@ -16,12 +16,10 @@ sealed internal partial class _ICertificateXEvents_EventProvider :
     // Methods
     private void Init()
     {
-        System.Runtime.InteropServices.ComTypes.IConnectionPoint ppCP = null;
         // Guid(byte[]) reads the first three fields little-endian, so these bytes must stay in
         // this order to match the event interface ID.
         Guid riid = new Guid(new byte[] {0x2c, 0xde, 70, 0x97, 0x22, 0xa4, 0xb7, 0x49, 140, 0xb8, 0x66, 180, 0x26, 0xb2, 0x10, 0x44} );
-        m_ConnectionPointContainer.FindConnectionPoint(ref riid, out ppCP);
-        m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint) ppCP;
+        m_ConnectionPointContainer.FindConnectionPoint(ref riid, out m_ConnectionPoint);
         m_aEventSinkHelpers = new System.Collections.ArrayList();
     }
 
